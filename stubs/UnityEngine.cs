@@ -53,7 +53,7 @@ namespace UnityEngine
 		public Vector3 eulerAngles {
 			get {
 				Vector3 f = this * new Vector3(0, 0, 1), r = this * Vector3.right, u = this * Vector3.up;
-				return new Vector3(MathF.Asin(-f.y) * Deg, MathF.Atan2(f.x, f.z) * Deg, MathF.Atan2(r.y, u.y) * Deg);
+				return new Vector3(MathF.Asin(Math.Clamp(-f.y, -1, 1)) * Deg, MathF.Atan2(f.x, f.z) * Deg, MathF.Atan2(r.y, u.y) * Deg);
 			}
 		}
 	}
