@@ -67,10 +67,11 @@ public static class Program
 	public static string Status() {
 		CarController ctrl = car.GetComponent<CarController>();
 		TireCosmetics looks = car.GetComponent<TireCosmetics>();
-		CameraJuice juice = Camera.main.GetComponent<CameraJuice>();
+		Camera view = Camera.main;
+		CameraJuice juice = view.GetComponent<CameraJuice>();
 		string mission = Mission.instance == null ? "playing" : Mission.isFailed() ? "failed" : Mission.isVictory() ? "victory" : "playing";
 		Vector3 p = car.transform.position, indicator = car.GetComponent<CarInput>().inputIndicator.transform.position;
-		Rect r = Camera.main.rect;
+		Rect r = view.rect;
 		return $"t={Time.time:F2} scene={SceneManager.GetActiveScene().name} mission={mission} car={p.x:F2},{p.z:F2}"
 			+ $" speed={car.GetComponent<Rigidbody>().velocity.magnitude:F2} yaw={car.transform.localEulerAngles.y:F2}"
 			+ $" steer={ctrl.steerInput:F2} throttle={ctrl.throttleInput:F2} brake={ctrl.brakeInput:F2}"
