@@ -92,11 +92,11 @@ public class Tire : MonoBehaviour
         }
         
         float stage1 = totalAccel.magnitude - TractionAccelLimit;
-        float stage2 = (float) Mathf.Min(TractionAccelLimit/10, Mathf.Max(stage1, 0));
-        float stage3 = (float) Mathf.Min(3 * TractionAccelLimit/10, Mathf.Max(stage1 - TractionAccelLimit/10, 0));
-        float stage4 = (float) Mathf.Min(3 * TractionAccelLimit/10, Mathf.Max(stage1 - 4 * TractionAccelLimit/10, 0));
-        float stage5 = (float) Mathf.Min(3 * TractionAccelLimit/10, Mathf.Max(stage1 - 7 * TractionAccelLimit/10, 0));
-        float stage6 = (float) Mathf.Max(stage1 - TractionAccelLimit, 0);
+        float stage2 = Mathf.Min(TractionAccelLimit/10, Mathf.Max(stage1, 0));
+        float stage3 = Mathf.Min(3 * TractionAccelLimit/10, Mathf.Max(stage1 - TractionAccelLimit/10, 0));
+        float stage4 = Mathf.Min(3 * TractionAccelLimit/10, Mathf.Max(stage1 - 4 * TractionAccelLimit/10, 0));
+        float stage5 = Mathf.Min(3 * TractionAccelLimit/10, Mathf.Max(stage1 - 7 * TractionAccelLimit/10, 0));
+        float stage6 = Mathf.Max(stage1 - TractionAccelLimit, 0);
         float newAccelMagnitude =
                 (0.5f * stage2) +
                 (0.3f * stage3) +
