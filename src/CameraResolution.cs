@@ -15,7 +15,7 @@ public class CameraResolution : MonoBehaviour
 		}
 
 		float targetaspect = 16.0f / 9.0f;
-		float windowaspect = (float)Screen.width / (float)Screen.height;
+		float windowaspect = (float)Screen.width / Screen.height;
 		float scaleheight = windowaspect / targetaspect;
 
 		Camera camera = GetComponent<Camera>();
@@ -55,9 +55,8 @@ public class CameraResolution : MonoBehaviour
 		if (Application.isEditor) return;
 
 		Rect wp = Camera.main.rect;
-		Rect nr = new Rect(0, 0, 1, 1);
 
-		Camera.main.rect = nr;
+		Camera.main.rect = new Rect(0, 0, 1, 1);
 		GL.Clear(true, true, Color.black);
 
 		Camera.main.rect = wp;
