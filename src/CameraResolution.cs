@@ -54,12 +54,12 @@ public class CameraResolution : MonoBehaviour
 	void OnPreCull() {
 		if (Application.isEditor) return;
 
-		Rect wp = Camera.main.rect;
+		Rect savedRect = Camera.main.rect;
 
 		Camera.main.rect = new Rect(0, 0, 1, 1);
 		GL.Clear(true, true, Color.black);
 
-		Camera.main.rect = wp;
+		Camera.main.rect = savedRect;
 	}
     private void Start()
     {
